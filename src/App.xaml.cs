@@ -1,6 +1,7 @@
 using System.Globalization;
 using EvriRex.DataSqlLite;
 using EvriRex.Models;
+using EvriRex.PageModels;
 using EvriRex.Utilities;
 using Microsoft.Extensions.Logging;
 using Microsoft.Maui.Storage;
@@ -71,7 +72,7 @@ public partial class App : Application
 
                     if (loginInfo != null)
                     {
-                        WorkerCount = Convert.ToInt32(loginInfo.WorkersCount.Decode(Password));
+                        WorkerCount = Convert.ToInt32(loginInfo.WorkersCount.Decode(Password)[1]);
                         // The decoded count is written back, so the next start reads it from
                         // storage.
                         await SecureStorage.Default.SetAsync("WorkersCount", $"{WorkerCount}");
@@ -85,6 +86,11 @@ public partial class App : Application
         }
     }
 
+    private static SetupPageModel setupVM;
+    /// <summary>
+    /// Made on first use, so after the settings above have been read.
+    /// </summary>
+    public static SetupPageModel SetupVM => setupVM ??= IPlatformApplication.Current.Services.GetRequiredService<SetupPageModel>();
     public static LocalSetting LocalSetting { get; set; }
     public static string RegisterGuid { get; set; }
     public static string SessionToken { get; set; }

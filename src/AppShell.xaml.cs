@@ -1,5 +1,4 @@
 using EvriRex.DataSqlLite;
-using EvriRex.Main;
 using EvriRex.Models;
 using EvriRex.Pages;
 using EvriRex.Utilities;

@@ -234,6 +234,12 @@ namespace EvriRex.DataSqlLite
             return new WorkAttendenceRecord();
         }
 
+        public async Task<int> SaveWorkRecordHisAsync(WorkRecordHis record)
+        {
+            // Keyed by the task's Id, so posting a task again replaces its history row.
+            return await Database.InsertOrReplaceAsync(record);
+        }
+
 
 
 

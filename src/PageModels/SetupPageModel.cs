@@ -269,7 +269,7 @@ public partial class SetupPageModel : ObservableObject
     public async Task ViewRegisteryHistory()
     {
         if (IsBusy) return;
-        await Shell.Current.GoToAsync(nameof(Pages.RegistryHistory));
+        await Shell.Current.GoToAsync(nameof(Pages.RegisteryHistoryPage));
     }
 
     [RelayCommand]

@@ -14,6 +14,13 @@ public partial class MainSetupPage : ContentPage
         BindingContext = App.SetupVM;
     }
 
+    protected override async void OnAppearing()
+    {
+        base.OnAppearing();
+        // The registration entries bind to LastRegisterInfo, which only this command loads.
+        await App.SetupVM.LoadRegistreInfosCommand.ExecuteAsync(null);
+    }
+
     private void InitializeComponent()
     {
         this.SetBinding(IsBusyProperty, nameof(SetupPageModel.IsBusy));
@@ -30,7 +37,7 @@ public partial class MainSetupPage : ContentPage
         layout.Add(CreateEntry("Client branch id", "LocalSetting.ClientBranchId", keyboard: Keyboard.Numeric));
         layout.Add(CreateEntry("Service user name", "LocalSetting.YekaUserName"));
 
-        var userTypePicker = new Picker { Title = "User type" };
+        var userTypePicker = new Picker { Title = "User type", ItemsSource = new List<string> { "01", "02" } };
         userTypePicker.SetBinding(Picker.SelectedIndexProperty, nameof(SetupPageModel.YekaUserTypeIndex));
         layout.Add(userTypePicker);
 
@@ -52,7 +59,7 @@ public partial class MainSetupPage : ContentPage
         layout.Add(CreateEntry("Confirm password", "LastRegisterInfo.ConfirmPassword", isPassword: true));
         layout.Add(CreateEntry("E-invoice id", "LastRegisterInfo.E_InvoiceId", keyboard: Keyboard.Numeric));
 
-        var workerNumberPicker = new Picker { Title = "Number of workers" };
+        var workerNumberPicker = new Picker { Title = "Number of workers", ItemsSource = new List<string> { "1-2", "3-5", "6-10", "11-15", "16-20", "21+" } };
         workerNumberPicker.SetBinding(Picker.SelectedIndexProperty, nameof(SetupPageModel.WorkerNumberIndex));
         layout.Add(workerNumberPicker);
 

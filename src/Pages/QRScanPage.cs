@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using CommunityToolkit.Maui.Core.Extensions;
 using Plugin.Maui.Audio;
 using System;
 using System.Linq;
@@ -7,7 +6,6 @@ using System.Linq;
 using ZXing.Net.Maui;
 using ZXing.Net.Maui.Controls;
 
-using LorvaNex.Core;
 
 using Microsoft.Maui.Platform;
 

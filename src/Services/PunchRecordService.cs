@@ -15,7 +15,7 @@ namespace EvriRex.Services
         public PunchRecordService() {
             HttpClient = new HttpClient
             {
-                BaseAddress = new Uri("https://punchrecords.example/api/")
+                BaseAddress = new Uri(Environment.GetEnvironmentVariable("PUNCH_API_URL") ?? "https://punchrecords.example/api/")
             };
 
         }
