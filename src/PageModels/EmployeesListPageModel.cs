@@ -29,7 +29,7 @@ public partial class EmployeesListPageModel : ObservableObject
         IsBusy = true;
         try
         {
-            using var database = new EmployeesDb();
+            var database = new EmployeesDb();
             // GetEmployeesList gives null when there are no employees.
             var employees = await database.GetEmployeesList();
             Employees = new ObservableCollection<Employee>(employees ?? []);
@@ -74,10 +74,10 @@ public partial class EmployeesListPageModel : ObservableObject
         IsBusy = true;
         try
         {
-            using var employeesDb = new EmployeesDb();
+            var employeesDb = new EmployeesDb();
             await employeesDb.DeleteItemAsync(e);
 
-            using var scheduleDb = new ScheduleDb();
+            var scheduleDb = new ScheduleDb();
             var rows = await scheduleDb.GetScheduleWeekByAfm(e.AFM);
             foreach (var row in rows.Where(r => r.Afm == e.AFM || r.Afm == e.AFM + "_B"))
             {

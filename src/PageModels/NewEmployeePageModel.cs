@@ -149,7 +149,7 @@ public partial class NewEmployeePageModel : ObservableObject, IQueryAttributable
                 LastUpdateDate = DateTime.Today,
             };
 
-            using var database = new EmployeesDb();
+            var database = new EmployeesDb();
             await database.SaveItemAsync(employee);
         }
         catch (Exception ex)

@@ -32,7 +32,7 @@ public partial class RegisteryHistoryPageModel : ObservableObject
     {
         try
         {
-            using var database = new RegisterInfoDB();
+            var database = new RegisterInfoDB();
             // GetRegisterInfo gives the newest first, and null when there are none.
             var registerInfos = await database.GetRegisterInfo();
             RegisterInfos = new ObservableCollection<RegisterInfo>(registerInfos ?? []);
@@ -60,7 +60,7 @@ public partial class RegisteryHistoryPageModel : ObservableObject
 
             if (response?.StartsWith("OK") == true)
             {
-                using var database = new RegisterInfoDB();
+                var database = new RegisterInfoDB();
                 await database.DeleteItemAsync(info.RequestGuid);
                 SelectedRegisterInfo = null;
                 await LoadData();

@@ -50,7 +50,7 @@ public partial class SchedulePageModel : ObservableObject, IQueryAttributable
         try
         {
             var afm = Employee.AFM;
-            using var database = new ScheduleDb();
+            var database = new ScheduleDb();
             // The lookup matches by prefix, so only the employee's own two rows are kept.
             var rows = await database.GetScheduleWeekByAfm(afm);
             rowA = rows.FirstOrDefault(r => r.Afm == afm) ?? new ScheduleWeek { Afm = afm };
@@ -73,7 +73,7 @@ public partial class SchedulePageModel : ObservableObject, IQueryAttributable
         IsBusy = true;
         try
         {
-            using var database = new ScheduleDb();
+            var database = new ScheduleDb();
             // The rows keep their Id, so a loaded row is updated and a new one inserted.
             ToRow(WeekA, rowA);
             await database.SaveItemAsync(rowA);

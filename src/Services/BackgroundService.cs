@@ -78,10 +78,8 @@ namespace EvriRex.Services
                         DelayReason = lateReason
                     };
 
-                    using (var db = new ScheduleDb())
-                    {
-                        await db.SaveWorkRecordHisAsync(his);
-                    }
+                    // Not disposed: closing it would close the connection the next call shares.
+                    await new ScheduleDb().SaveWorkRecordHisAsync(his);
                     await ScheduleGenerator.MarkSchedulingTaskAsExcuted(task.Id);
                     task.IsExcuted = true;
                     Logger.LogInformation("Task {Id} posted, protocol {Protocol}", task.Id, his.Protocol);

@@ -1,6 +1,7 @@
 // Stand-in for the phone's MAUI platform: it starts the app as a platform does (UI thread, Essentials,
 // IPlatformApplication.Current, MauiProgram.CreateMauiApp(), handlers and the window with AppShell),
 // keeps the shown page appearing, and answers alerts and screenshots, which a phone would draw.
+using System.Reflection;
 using Microsoft.Maui.Controls.Internals;
 using Microsoft.Maui.Handlers;
 using Microsoft.Maui.Media;
@@ -27,10 +28,11 @@ public sealed class HostPlatform : IPlatformApplication
     public List<Alert> Alerts { get; } = new();
 
     /// <summary>
-    /// The app's data folder: the app's local application data (its SQLite file lies there too).
+    /// The app's data folder, in the local application data that also holds its SQLite file (made
+    /// here when missing: the app's database path is empty without it).
     /// </summary>
     public static string DataDirectory =>
-        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "EvriRex");
+        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "EvriRex");
 
     public static async Task<HostPlatform> StartAsync()
     {
@@ -59,6 +61,9 @@ public sealed class HostPlatform : IPlatformApplication
         };
         Window = (Window)((IApplication)app).CreateWindow(new ActivationState(Context));
         Attach(Window);
+        // A platform's window subscribes its alert manager when its native window is made.
+        var alerts = typeof(Window).GetProperty("AlertManager", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(Window);
+        alerts!.GetType().GetMethod("Subscribe", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)!.Invoke(alerts, null);
         ((IWindow)Window).Created();
         ((IWindow)Window).Activated();
         Attach(Window.Page);
@@ -137,7 +142,7 @@ public sealed class HostPlatform : IPlatformApplication
     {
         public TaskCompletionSource<bool> Answer { get; } = new();
         public override string ToString() =>
-            $"{Title}: {Message} [{Accept}]" + (Cancel != null ? $" [{Cancel}]" : "");
+            $"{Title}: {Message}" + (Accept != null ? $" [{Accept}]" : "") + (Cancel != null ? $" [{Cancel}]" : "");
     }
 
     /// <summary>

@@ -1,6 +1,15 @@
-// Stand-in for the phone: starts the app and shows its screen as text.
+// Stand-in for the phone: starts the app, shows its screen as text and takes one command a line
+// from standard input (so a file of commands can be piped in).
 using Host;
 
 var host = await HostPlatform.StartAsync();
-await Task.Delay(1500);
-Console.WriteLine(await host.Ui.InvokeAsync(() => Screen.Flyout(host.Shell).ToString() + Screen.Of(host.CurrentPage)));
+var commands = new Commands(host);
+await host.Ui.Settle();
+Console.Write(await commands.RunAsync("flyout"));
+Console.Write(await host.Ui.InvokeAsync(commands.Show));
+Console.WriteLine(Commands.Help);
+while (Console.ReadLine() is string line && line.Trim() != "quit")
+{
+    Console.WriteLine($"> {line}");
+    Console.Write(await commands.RunAsync(line));
+}

@@ -3,6 +3,7 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using Syncfusion.Maui.Toolkit.Picker;
 using Syncfusion.Maui.Toolkit.SegmentedControl;
+using Syncfusion.Maui.Toolkit.TextInputLayout;
 using ZXing.Net.Maui.Controls;
 
 namespace Host;
@@ -79,10 +80,10 @@ public sealed class Screen
                 Line(label.Text ?? label.FormattedText?.ToString(), depth);
                 break;
             case Entry entry:
-                Act(entry, $"entry \"{entry.Placeholder}\": {(entry.IsPassword && !string.IsNullOrEmpty(entry.Text) ? "****" : entry.Text)}", depth);
+                Act(entry, $"entry \"{entry.Placeholder ?? (entry.Parent as SfTextInputLayout)?.Hint}\": {(entry.IsPassword && !string.IsNullOrEmpty(entry.Text) ? "****" : entry.Text)}", depth);
                 break;
             case Button button:
-                Act(button, $"button {button.Text}", depth);
+                Act(button, $"button {button.Text ?? SemanticProperties.GetDescription(button)}", depth);
                 break;
             case Picker picker:
                 Act(picker, $"picker {picker.Title}: {picker.SelectedItem} ({Choices(picker.ItemsSource)})", depth);

@@ -9,6 +9,7 @@ public sealed class UiThread : SynchronizationContext, IDispatcher, IDispatcherP
 {
     readonly BlockingCollection<(SendOrPostCallback Callback, object State)> queue = new();
     readonly Thread thread;
+    long lastWork = Environment.TickCount64;
 
     public UiThread()
     {
@@ -23,6 +24,7 @@ public sealed class UiThread : SynchronizationContext, IDispatcher, IDispatcherP
         {
             try
             {
+                lastWork = Environment.TickCount64;
                 callback(state);
             }
             catch (Exception ex)
@@ -55,6 +57,18 @@ public sealed class UiThread : SynchronizationContext, IDispatcher, IDispatcherP
     }
 
     public override SynchronizationContext CreateCopy() => this;
+
+    /// <summary>
+    /// Waits until the UI thread has had nothing to do for a moment (at most a few seconds), so that
+    /// the app's answer to an action is on screen.
+    /// </summary>
+    public async Task Settle()
+    {
+        var end = Environment.TickCount64 + 5000;
+        await Task.Delay(200);
+        while (Environment.TickCount64 - lastWork < 300 && Environment.TickCount64 < end)
+            await Task.Delay(100);
+    }
 
     /// <summary>
     /// Runs the work on the UI thread and hands back its result.
