@@ -24,8 +24,21 @@ public sealed class AppFixture : IAsyncLifetime
         await Host.Ui.Settle();
     }
 
-    // Filled in by the servers' tests.
-    static Task StartServers() => Task.CompletedTask;
+    /// <summary>
+    /// The stand-in servers on this machine, and the app's settings pointed at them. Access tokens
+    /// live two seconds, so that posting again later goes through the token's refresh.
+    /// </summary>
+    static async Task StartServers()
+    {
+        var servers = Servers.ServersApp.Build(["--urls", "http://127.0.0.1:0", "--Yeka:User", "demo", "--Yeka:Password", "demo", "--Yeka:TokenSeconds", "2"]);
+        await servers.StartAsync();
+        ServersUrl = servers.Urls.First();
+        Environment.SetEnvironmentVariable("REGISTER_API_URL", ServersUrl + "/register/");
+        Environment.SetEnvironmentVariable("ERGANI_API_URL", ServersUrl + "/ergani/");
+        Environment.SetEnvironmentVariable("PUNCH_API_URL", ServersUrl + "/punch/");
+    }
+
+    public static string ServersUrl { get; private set; }
 
     public Task DisposeAsync() => Task.CompletedTask;
 }
@@ -47,8 +60,15 @@ public sealed class ConsoleLog : TextWriter
 }
 
 [Collection("app")]
-public abstract class AppTest(AppFixture app)
+public abstract class AppTest(AppFixture app) : IAsyncLifetime
 {
+    /// <summary>
+    /// Each test starts on the card scanner with nothing open over it.
+    /// </summary>
+    public Task InitializeAsync() => Home();
+
+    public Task DisposeAsync() => Task.CompletedTask;
+
     protected HostPlatform Host => app.Host;
     protected ConsoleLog Log => app.Log;
 
@@ -91,6 +111,15 @@ public abstract class AppTest(AppFixture app)
         await Ui(() => Host.Shell.Navigation.PushAsync(page));
         await Host.Ui.InvokeAsync(Host.Show);
         await Host.Ui.Settle();
+        return await Ui(app.Commands.Show);
+    }
+
+    /// <summary>
+    /// The popup the app opens when its work is done.
+    /// </summary>
+    protected async Task<string> Popup()
+    {
+        await WaitFor(() => Mopups.Services.MopupService.Instance.PopupStack.Count > 0, "a popup");
         return await Ui(app.Commands.Show);
     }
 

@@ -113,6 +113,8 @@ public class AppJobsTests(AppFixture app) : AppTest(app)
     public async Task Registration_request_with_empty_or_unequal_fields_is_flagged_and_not_sent()
     {
         await Do("go setup");
+        foreach (var field in new[] { "Nickname", "Username", "Password", "Confirm password" })
+            await On("type", $"entry \"{field}\"");
         var screen = await On("tap", "button Send request");
         Assert.Equal(4, screen.Split('\n').Count(l => l.Contains("This field is required")));
 
