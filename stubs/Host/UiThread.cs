@@ -13,6 +13,7 @@ public sealed class UiThread : SynchronizationContext, IDispatcher, IDispatcherP
 
     public UiThread()
     {
+        _ = HttpWatch.Pending;
         thread = new Thread(Loop) { IsBackground = true, Name = "UI" };
         thread.Start();
     }
@@ -59,15 +60,42 @@ public sealed class UiThread : SynchronizationContext, IDispatcher, IDispatcherP
     public override SynchronizationContext CreateCopy() => this;
 
     /// <summary>
-    /// Waits until the UI thread has had nothing to do for a moment (at most a few seconds), so that
-    /// the app's answer to an action is on screen.
+    /// Waits until no HTTP request of the app is under way and the UI thread has had nothing to do for
+    /// a moment (at most ten seconds), so that the app's answer to an action is on screen.
     /// </summary>
     public async Task Settle()
     {
-        var end = Environment.TickCount64 + 5000;
+        var end = Environment.TickCount64 + 10000;
         await Task.Delay(200);
-        while (Environment.TickCount64 - lastWork < 300 && Environment.TickCount64 < end)
+        while ((HttpWatch.Pending > 0 || Environment.TickCount64 - lastWork < 300) && Environment.TickCount64 < end)
             await Task.Delay(100);
+    }
+
+    /// <summary>
+    /// Counts the HTTP requests under way, from the events HttpClient reports.
+    /// </summary>
+    sealed class HttpWatch : IObserver<System.Diagnostics.DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+    {
+        public static int Pending;
+
+        static HttpWatch() => System.Diagnostics.DiagnosticListener.AllListeners.Subscribe(new HttpWatch());
+
+        public void OnNext(System.Diagnostics.DiagnosticListener listener)
+        {
+            if (listener.Name == "HttpHandlerDiagnosticListener")
+                listener.Subscribe(this, name => name.StartsWith("System.Net.Http.HttpRequestOut"));
+        }
+
+        public void OnNext(KeyValuePair<string, object> value)
+        {
+            if (value.Key.EndsWith(".Start"))
+                Interlocked.Increment(ref Pending);
+            else if (value.Key.EndsWith(".Stop"))
+                Interlocked.Decrement(ref Pending);
+        }
+
+        public void OnCompleted() { }
+        public void OnError(Exception error) { }
     }
 
     /// <summary>
