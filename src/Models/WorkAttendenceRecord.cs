@@ -5,6 +5,23 @@ namespace EvriRex.Models
     /// </summary>
     public class WorkAttendenceRecord
     {
+        public WorkAttendenceRecord() { }
+
+        /// <summary>
+        /// The task's record, before or without the registry's answer.
+        /// </summary>
+        public WorkAttendenceRecord(SchedulingTask task)
+        {
+            Id = task.Id;
+            Afm = task.Afm;
+            Name = task.Name;
+            Sirname = task.Sirname;
+            ActionType = task.ActionType;
+            OnTime = task.OnTime;
+            IsCancelled = task.IsCancelled;
+            IsExcuted = task.IsExcuted;
+        }
+
         public string Id { get; set; }
         public string Afm { get; set; }
         public string Name { get; set; }

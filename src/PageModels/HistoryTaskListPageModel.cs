@@ -87,28 +87,12 @@ public partial class HistoryTaskListPageModel : ObservableObject
                 Name = record.Name,
                 Sirname = record.Sirname,
                 ActionType = record.ActionType,
-                OnTime = record.OnTime
+                OnTime = record.OnTime,
+                IsCancelled = record.IsCancelled
             };
 
-            WorkAttendenceRecord result;
-            try
-            {
-                result = await BackgroundService.PostDocument(task);
-            }
-            catch (Exception ex)
-            {
-                Logger.LogError(ex, "Failed to post document {Id}", task.Id);
-                result = new WorkAttendenceRecord
-                {
-                    Id = record.Id,
-                    Afm = record.Afm,
-                    Name = record.Name,
-                    Sirname = record.Sirname,
-                    ActionType = record.ActionType,
-                    OnTime = record.OnTime,
-                    Protocol = ex.Message
-                };
-            }
+            // PostDocument catches its own failures and answers them as an unexecuted record.
+            var result = await BackgroundService.PostDocument(task);
 
             await MopupService.Instance.PushAsync(new PostDocumentSuccessPage(new PostDocumentSuccessPageModel
             {
@@ -116,29 +100,9 @@ public partial class HistoryTaskListPageModel : ObservableObject
                 WorkAttendenceRecord = result
             }));
 
-            if (result.IsExcuted)
-            {
-                var index = WorkRecordHis.IndexOf(record);
-                if (index >= 0)
-                {
-                    WorkRecordHis[index] = new WorkAttendenceRecord
-                    {
-                        Id = record.Id,
-                        Afm = record.Afm,
-                        Name = record.Name,
-                        Sirname = record.Sirname,
-                        ActionType = record.ActionType,
-                        OnTime = record.OnTime,
-                        IsCancelled = record.IsCancelled,
-                        IsExcuted = true,
-                        ErganiId = result.ErganiId,
-                        Protocol = result.Protocol,
-                        SubmitDate = result.SubmitDate,
-                        ExcutedAt = result.ExcutedAt,
-                        DelayReason = result.DelayReason
-                    };
-                }
-            }
+            var index = WorkRecordHis.IndexOf(record);
+            if (result.IsExcuted && index >= 0)
+                WorkRecordHis[index] = result;
         }
         finally
         {

@@ -99,16 +99,7 @@ public partial class MainPageModel : ObservableObject
         catch (Exception ex)
         {
             Logger.LogError(ex, "Failed to post document {Id}", task.Id);
-            record = new WorkAttendenceRecord
-            {
-                Id = task.Id,
-                Afm = task.Afm,
-                Name = task.Name,
-                Sirname = task.Sirname,
-                ActionType = task.ActionType,
-                OnTime = task.OnTime,
-                Protocol = ex.Message
-            };
+            record = new WorkAttendenceRecord(task) { Protocol = ex.Message };
         }
 
         await MopupService.Instance.PushAsync(new PostDocumentSuccessPage(new PostDocumentSuccessPageModel

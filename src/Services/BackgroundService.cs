@@ -86,16 +86,8 @@ namespace EvriRex.Services
 
                     await SendPunchRecord(task, his);
 
-                    return new WorkAttendenceRecord
+                    return new WorkAttendenceRecord(task)
                     {
-                        Id = task.Id,
-                        Afm = task.Afm,
-                        Name = task.Name,
-                        Sirname = task.Sirname,
-                        ActionType = task.ActionType,
-                        OnTime = task.OnTime,
-                        IsCancelled = task.IsCancelled,
-                        IsExcuted = true,
                         ErganiId = his.ErganiId,
                         Protocol = his.Protocol,
                         SubmitDate = his.SubmitDate,
@@ -111,58 +103,30 @@ namespace EvriRex.Services
                 answer = ex.Message;
             }
 
-            return new WorkAttendenceRecord
-            {
-                Id = task.Id,
-                Afm = task.Afm,
-                Name = task.Name,
-                Sirname = task.Sirname,
-                ActionType = task.ActionType,
-                OnTime = task.OnTime,
-                IsCancelled = task.IsCancelled,
-                IsExcuted = false,
-                Protocol = answer
-            };
+            return new WorkAttendenceRecord(task) { Protocol = answer };
         }
 
-        public async Task ExecuteTask()
+        public Task ExecuteTask() => PostTasks(() => ScheduleGenerator.GetNearestSchedulingTasksAsync(1));
+
+        /// <summary>
+        /// Posts the waiting tasks whose time has passed.
+        /// </summary>
+        public Task SendErganiRegistry() =>
+            PostTasks(async () => (await ScheduleGenerator.GetSchedulingQueueAsync())?.Where(t => t.OnTime <= DateTime.Now).ToList());
+
+        private async Task PostTasks(Func<Task<List<SchedulingTask>>> readTasks)
         {
             await _semaphore.WaitAsync();
             try
             {
-                var tasks = await ScheduleGenerator.GetNearestSchedulingTasksAsync(1);
-                foreach (var task in tasks ?? [])
+                foreach (var task in await readTasks() ?? [])
                 {
                     await PostDocument(task);
                 }
             }
             catch (Exception ex)
             {
-                Logger.LogError(ex, "Failed to execute the nearest tasks");
-            }
-            finally
-            {
-                _semaphore.Release();
-            }
-        }
-
-        public async Task SendErganiRegistry()
-        {
-            await _semaphore.WaitAsync();
-            try
-            {
-                var tasks = await ScheduleGenerator.GetSchedulingQueueAsync();
-                foreach (var task in tasks ?? [])
-                {
-                    if (task.OnTime <= DateTime.Now)
-                    {
-                        await PostDocument(task);
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                Logger.LogError(ex, "Failed to send the waiting tasks");
+                Logger.LogError(ex, "Failed to post the waiting tasks");
             }
             finally
             {

@@ -83,7 +83,7 @@ public abstract class AppTest(AppFixture app) : IAsyncLifetime
     /// </summary>
     protected async Task<string> On(string verb, string text, string value = null, bool flyout = false, string after = "")
     {
-        var screen = flyout ? await Do("flyout") : await Ui(app.Commands.Show);
+        var screen = flyout ? await Do("flyout") : await Ui(ScreenNow);
         var line = screen.Split('\n').SkipWhile(l => !l.Contains(after))
             .FirstOrDefault(l => l.TrimStart().StartsWith('[') && l.Contains(text))
             ?? throw new Xunit.Sdk.XunitException($"no '{text}' on the screen:\n{screen}");
@@ -96,6 +96,11 @@ public abstract class AppTest(AppFixture app) : IAsyncLifetime
     protected static List<int> Numbers(string screen, string text) =>
         screen.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith('[') && l.Contains(text))
             .Select(l => int.Parse(l[1..l.IndexOf(']')])).ToList();
+
+    /// <summary>
+    /// The screen as it is now (on the UI thread).
+    /// </summary>
+    protected string ScreenNow() => app.Commands.Show();
 
     protected Task<T> Ui<T>(Func<T> work) => Host.Ui.InvokeAsync(work);
     protected Task<T> Ui<T>(Func<Task<T>> work) => Host.Ui.InvokeAsync(work);
@@ -111,7 +116,7 @@ public abstract class AppTest(AppFixture app) : IAsyncLifetime
         await Ui(() => Host.Shell.Navigation.PushAsync(page));
         await Host.Ui.InvokeAsync(Host.Show);
         await Host.Ui.Settle();
-        return await Ui(app.Commands.Show);
+        return await Ui(ScreenNow);
     }
 
     /// <summary>
@@ -120,7 +125,7 @@ public abstract class AppTest(AppFixture app) : IAsyncLifetime
     protected async Task<string> Popup()
     {
         await WaitFor(() => Mopups.Services.MopupService.Instance.PopupStack.Count > 0, "a popup");
-        return await Ui(app.Commands.Show);
+        return await Ui(ScreenNow);
     }
 
     protected async Task WaitFor(Func<bool> condition, string what)

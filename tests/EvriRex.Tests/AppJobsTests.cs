@@ -74,13 +74,10 @@ public class AppJobsTests(AppFixture app) : AppTest(app)
     {
         await Do("go setup");
         var mark = Log.Mark;
-        var first = await Do("go main");
+        var time = (string screen) => screen.Split('\n').FirstOrDefault(l => l.Contains(':') && l.Contains('/'));
+        var first = time(await Do("go main"));
         Assert.Contains("[snackbar] Not registered", Log.Since(mark));
-        await Task.Delay(1100);
-        var second = await Ui(() => new Host.Commands(Host).Show());
-        var time = (string s) => s.Split('\n').FirstOrDefault(l => l.Contains(':') && l.Contains('/'));
-        Assert.NotNull(time(second));
-        Assert.NotEqual(time(first), time(second));
+        await WaitFor(() => time(ScreenNow()) is string now && now != first, "the clock to tick");
     }
 
     [Fact]

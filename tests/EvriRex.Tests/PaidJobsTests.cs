@@ -118,6 +118,9 @@ public class PaidJobsTests(AppFixture app) : AppTest(app)
         var soon = DateTime.Now.AddMinutes(30);
         if (soon.Date != DateTime.Today)
             return; // no later shift fits into today
+        // Only this test's plan and tasks.
+        await new ScheduleDb().Database.DeleteAllAsync<ScheduleWeek>();
+        await Service<ScheduleGeneratorService>().DeleteSchedulingTask();
         var shift = $"{soon:HH:mm}-{soon.AddMinutes(1):HH:mm}";
         await AddEmployee("500000001", "Bella", "1 Fixed week", $"{shift}|{soon.AddMinutes(2):HH:mm}-{soon.AddMinutes(3):HH:mm}");
         var generator = Service<ScheduleGeneratorService>();
