@@ -56,89 +56,55 @@ public partial class TaskListPageModel : ObservableObject
     /// <summary>
     /// A cancelled task loses its alarm, a restored one gets it again.
     /// </summary>
-    public async Task CancelOrRestoreTask(SchedulingTask task)
+    public Task CancelOrRestoreTask(SchedulingTask task) => Busy("cancel or restore a task", async () =>
     {
-        if (IsBusy) return;
-        IsBusy = true;
-        try
-        {
-            task.IsCancelled = await ScheduleGenerator.CancelOrRestoreTask(task.Id, task.Afm, task.OnTime);
-            await ScheduleGenerator.CheckAlarm([task]);
-        }
-        catch (Exception ex)
-        {
-            Logger.LogError(ex, "Failed to cancel or restore task");
-            await AppShell.DisplayToastAsync(LocalizationResourceManager.Instance["Fail"].ToString());
-        }
-        finally
-        {
-            IsBusy = false;
-        }
-    }
+        task.IsCancelled = await ScheduleGenerator.CancelOrRestoreTask(task.Id, task.Afm, task.OnTime);
+        await ScheduleGenerator.CheckAlarm([task]);
+    });
 
     [RelayCommand]
-    public async Task GenerateTodayTasks()
+    public Task GenerateTodayTasks() => Busy("generate today's tasks", async () =>
     {
-        if (IsBusy) return;
-        IsBusy = true;
-        try
-        {
-            var count = await ScheduleGenerator.GenerateTodayTasks(DateTime.Today);
-            await LoadData();
-            await AppShell.DisplayToastAsync(string.Format(LocalizationResourceManager.Instance["TasksGenerated"].ToString() ?? "{0}", count));
-        }
-        catch (Exception ex)
-        {
-            Logger.LogError(ex, "Failed to generate today's tasks");
-            await AppShell.DisplayToastAsync(LocalizationResourceManager.Instance["Fail"].ToString());
-        }
-        finally
-        {
-            IsBusy = false;
-        }
-    }
+        var count = await ScheduleGenerator.GenerateTodayTasks(DateTime.Today);
+        await LoadData();
+        await AppShell.DisplayToastAsync(string.Format(LocalizationResourceManager.Instance["TasksGenerated"].ToString() ?? "{0}", count));
+    });
 
     /// <summary>
     /// The background service generates today's tasks and sets the daily alarm; its notification
     /// tells the outcome.
     /// </summary>
     [RelayCommand]
-    public async Task SetRepeatAlarm()
+    public Task SetRepeatAlarm() => Busy("set the daily alarm", async () =>
     {
-        if (IsBusy) return;
-        IsBusy = true;
-        try
-        {
-            await BackgroundService.SetRepeatAlarm();
-            await LoadData();
-        }
-        catch (Exception ex)
-        {
-            Logger.LogError(ex, "Failed to set the daily alarm");
-            await AppShell.DisplayToastAsync(LocalizationResourceManager.Instance["Fail"].ToString());
-        }
-        finally
-        {
-            IsBusy = false;
-        }
-    }
+        await BackgroundService.SetRepeatAlarm();
+        await LoadData();
+    });
 
     /// <summary>
     /// Only future tasks are deleted; past ones stay for the history.
     /// </summary>
     [RelayCommand]
-    public async Task DeleteTasks()
+    public Task DeleteTasks() => Busy("delete future tasks", async () =>
+    {
+        await ScheduleGenerator.DeleteSchedulingTask();
+        await LoadData();
+    });
+
+    /// <summary>
+    /// One action at a time; a failure is logged and shown as a toast.
+    /// </summary>
+    private async Task Busy(string action, Func<Task> work)
     {
         if (IsBusy) return;
         IsBusy = true;
         try
         {
-            await ScheduleGenerator.DeleteSchedulingTask();
-            await LoadData();
+            await work();
         }
         catch (Exception ex)
         {
-            Logger.LogError(ex, "Failed to delete tasks");
+            Logger.LogError(ex, "Failed to {Action}", action);
             await AppShell.DisplayToastAsync(LocalizationResourceManager.Instance["Fail"].ToString());
         }
         finally
