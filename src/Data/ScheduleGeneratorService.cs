@@ -5,6 +5,7 @@ using EvriRex.Utilities;
 using Microsoft.Extensions.DependencyInjection;
 using Plugin.LocalNotification;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Reflection;
 
 namespace EvriRex.Data
@@ -162,10 +163,11 @@ namespace EvriRex.Data
                 if (employee.CurrentWeekNumber != weekNumber)
                 {
                     employee.CurrentWeekNumber = weekNumber;
-                    // Example: last update in week 10, now week 13, so the difference is 3 (odd)
+                    // Weeks are counted between the Mondays of the two ISO weeks, so across a year's end
+                    // too. Example: last update in week 10, now week 13, so the difference is 3 (odd)
                     // and A becomes B; a difference of 2 keeps the name.
-                    var diff = weekNumber
-                        - (DateTimeExtentions.GetWeeNumber(employee.LastUpdateDate));
+                    var diff = (ISOWeek.ToDateTime(ISOWeek.GetYear(DateTime.Today), weekNumber, DayOfWeek.Monday)
+                        - ISOWeek.ToDateTime(ISOWeek.GetYear(employee.LastUpdateDate), DateTimeExtentions.GetWeeNumber(employee.LastUpdateDate), DayOfWeek.Monday)).Days / 7;
 
 
                     if (diff % 2 != 0)

@@ -12,7 +12,7 @@ namespace EvriRex.Tests;
 public class RulesTests(AppFixture app) : AppTest(app)
 {
     [Fact]
-    public async Task Alternating_plan_switches_to_week_b_after_an_odd_number_of_weeks_and_uses_only_its_row()
+    public async Task Alternating_plan_switches_to_week_b_after_an_odd_number_of_weeks_across_a_year_end_too_and_uses_only_its_row()
     {
         await new ScheduleDb().Database.DeleteAllAsync<ScheduleWeek>();
         var lastWeek = DateTime.Today.AddDays(-7);
@@ -25,7 +25,17 @@ public class RulesTests(AppFixture app) : AppTest(app)
         typeof(ScheduleWeek).GetProperty(day)!.SetValue(weekB, "23:56-23:57");
         await new ScheduleDb().Database.InsertAllAsync(new[] { weekA, weekB });
 
+        // Last updated in week 53 of the latest such year before this one: the weeks passed since then
+        // have another parity than the plain difference of the week numbers.
+        var year = System.Globalization.ISOWeek.GetYear(DateTime.Today) - 1;
+        while (System.Globalization.ISOWeek.GetWeeksInYear(year) != 53) year--;
+        var week53 = System.Globalization.ISOWeek.ToDateTime(year, 53, DayOfWeek.Monday);
+        await new EmployeesDb().SaveItemAsync(new Employee { AFM = "110000002", Name = "Year", Sirname = "End", WorkPlan = "2 Alternating weeks A/B",
+            CurrentScheduleName = "A", CurrentWeekNumber = 53, LastUpdateDate = week53 });
+        await new ScheduleDb().Database.InsertAllAsync(new[] { new ScheduleWeek { Afm = "110000002" }, new ScheduleWeek { Afm = "110000002_B" } });
+
         await Service<ScheduleGeneratorService>().GenerateTodayTasks(DateTime.Today);
+        Assert.Equal((DateTime.Today - week53).Days / 7 % 2 == 1 ? "B" : "A", (await new EmployeesDb().GetEmployeeByAfm("110000002")).CurrentScheduleName);
 
         var tasks = await new ScheduleDb().Database.Table<SchedulingTask>().Where(t => t.Afm == "110000001").ToListAsync();
         Assert.Equal(new[] { "23:56", "23:57" }, tasks.OrderBy(t => t.OnTime).Select(t => $"{t.OnTime:HH:mm}"));

@@ -76,10 +76,12 @@ public class ServerJobsTests(AppFixture app) : AppTest(app)
         await On("type", "entry \"Username\"", "owner" + Guid.NewGuid());
         await On("type", "entry \"Password\"", "secret");
         await On("type", "entry \"Confirm password\"", "secret");
+        await On("pick", "picker Number of workers", "2");
         var mark = Log.Mark;
         await On("tap", "button Send request");
         await WaitFor(() => Log.Since(mark).Contains("[toast] Registration request: Failed"), "the answer");
         Assert.Contains("POST /register/Register/SendRegisterRequest -> 403", Log.Since(mark));
+        Assert.Equal(10, App.SetupVM.LastRegisterInfo.WorkerNumbers);
         await Home();
     }
 
