@@ -44,6 +44,7 @@ public class QRScanPage : ContentPage
                     var stream = await FileSystem.Current.OpenAppPackageFileAsync("beep.mp3");
                     var player = audioManager.CreatePlayer(stream);
                     player.Volume = 1.0;
+                    player.PlaybackEnded += (_, _) => { player.Dispose(); stream.Dispose(); };
                     player.Play();
 
                     // TrySetResult rather than SetResult, because cancel and a scan can both

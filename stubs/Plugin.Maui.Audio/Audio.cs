@@ -6,8 +6,10 @@ public interface IAudioManager
     IAudioPlayer CreatePlayer(Stream audioStream);
 }
 
-public interface IAudioPlayer
+public interface IAudioPlayer : IDisposable
 {
+    event EventHandler PlaybackEnded;
+
     double Volume { get; set; }
 
     void Play();
@@ -29,5 +31,13 @@ class StreamAudioPlayer : IAudioPlayer
 
     public double Volume { get; set; } = 1.0;
 
-    public void Play() => audioStream.CopyTo(Stream.Null);
+    public event EventHandler PlaybackEnded;
+
+    public void Play()
+    {
+        audioStream.CopyTo(Stream.Null);
+        PlaybackEnded?.Invoke(this, EventArgs.Empty);
+    }
+
+    public void Dispose() => audioStream.Dispose();
 }
