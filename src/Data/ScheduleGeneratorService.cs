@@ -146,7 +146,7 @@ namespace EvriRex.Data
         /// Plans starting "1 " use the same week every time; plans starting "2 " switch between
         /// rows A and B.
         /// </summary>
-        private async Task GetAndAddTasksAsync(Employee employee,string Afm, DayOfWeek day, DateTime date, ScheduleWeek item, List<SchedulingTask> scheduleTasks, EmployeesDb db)
+        private async Task GetAndAddTasksAsync(Employee employee,string Afm, DayOfWeek day, DateTime date, ScheduleWeek item, List<SchedulingTask> scheduleTasks, EmployeesDb employeesDb)
         {
 
             if (employee.WorkPlan.StartsWith("1 "))
@@ -179,7 +179,7 @@ namespace EvriRex.Data
 
                     // Stores the new week number, name and today's date so the switch happens only
                     // once per week.
-                    await db.UpdateCurrentWeekNumberName(Afm, weekNumber, employee.CurrentScheduleName);
+                    await employeesDb.UpdateCurrentWeekNumberName(Afm, weekNumber, employee.CurrentScheduleName);
 
 
                 }

@@ -26,7 +26,7 @@ public partial class HistoryTaskListPage : ContentPage
         }
     }
 
-    async void AnimalsCollectionView_RemainingItemsThresholdReached(object sender, EventArgs e)
+    async void HistoryCollectionView_RemainingItemsThresholdReached(object sender, EventArgs e)
     {
         if (isbusy) return;
         isbusy = true;

@@ -13,14 +13,14 @@ namespace EvriRex.Pages;
 
 public class QRScanPage : ContentPage
 {
-    private ZXing.Net.Maui.Controls.CameraBarcodeReaderView scanPage;
+    private ZXing.Net.Maui.Controls.CameraBarcodeReaderView barcodeReader;
     readonly TaskCompletionSource<string> taskCompletionSource;
 
     public QRScanPage(TaskCompletionSource<string> taskCompletionSource) {
         
         this.taskCompletionSource = taskCompletionSource;
 
-        scanPage = new CameraBarcodeReaderView()
+        barcodeReader = new CameraBarcodeReaderView()
         {
             Options = new BarcodeReaderOptions
             {
@@ -29,10 +29,10 @@ public class QRScanPage : ContentPage
             IsDetecting = true,
             IsTorchOn = false
         };
-        scanPage.BarcodesDetected += (s, e) => {
+        barcodeReader.BarcodesDetected += (s, e) => {
             // Detection is switched off before anything else so a burst of further detections
             // cannot queue a second beep, result and pop for the same page.
-            scanPage.IsDetecting = false;
+            barcodeReader.IsDetecting = false;
             var barcode = e.Results.FirstOrDefault();
             if (barcode is not null)
             {
@@ -85,11 +85,11 @@ public class QRScanPage : ContentPage
             Children =
             {
             cancelBtn,
-            scanPage
+            barcodeReader
             }
         };
-        // place the scanPage in the second row
-        Grid.SetRow(scanPage, 1);
+        // place the barcodeReader in the second row
+        Grid.SetRow(barcodeReader, 1);
 
         Content = grid;
     }

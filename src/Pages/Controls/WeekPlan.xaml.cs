@@ -66,7 +66,7 @@ public partial class WeekPlan : Border
         picker_LeavingWork2.IsOpen = true;
     }
 
-    private void ToWrok_OkClicked(object sender, EventArgs e)
+    private void ToWork_OkClicked(object sender, EventArgs e)
     {
         if (sender is SfTimePicker picker)
         {
