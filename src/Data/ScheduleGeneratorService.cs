@@ -316,15 +316,15 @@ namespace EvriRex.Data
         /// </summary>
         internal async Task SetRepeatAlarm()
         {
-            AlarmService.SetRepeatingAlarm(DateTime.Today.AddDays(1).AddMinutes(5), TimeSpan.FromDays(1), 999999);
-            await AlarmService.IsSetAlarm(999999).ContinueWith(async  t => {
+            AlarmService.SetRepeatingAlarm(DateTime.Today.AddDays(1).AddMinutes(5), TimeSpan.FromDays(1), Services.AlarmService.DailyAlarmCode);
+            await AlarmService.IsSetAlarm(Services.AlarmService.DailyAlarmCode).ContinueWith(async  t => {
                 if (t.Result)
                 {
                     // The notification uses the same id 999999, so showing it again replaces the
                     // previous one.
                     var notification = new NotificationRequest
                     {
-                        NotificationId = 999999,
+                        NotificationId = Services.AlarmService.DailyAlarmCode,
                         Title = LocalizationResourceManager.Instance["Success"].ToString(),
                         Subtitle = LocalizationResourceManager.Instance["AddingDailyTask"].ToString(),
                         Description = LocalizationResourceManager.Instance["DailyAlarmSet"].ToString(),
@@ -341,7 +341,7 @@ namespace EvriRex.Data
                 {
                     var notification = new NotificationRequest
                     {
-                        NotificationId = 999999,
+                        NotificationId = Services.AlarmService.DailyAlarmCode,
                         Title = LocalizationResourceManager.Instance["AddingDailyTask"].ToString()+ LocalizationResourceManager.Instance["Error"].ToString(),
                         Subtitle = LocalizationResourceManager.Instance["Fail"].ToString(),
                         Description = LocalizationResourceManager.Instance["DailyAlarmSetFail"].ToString(),

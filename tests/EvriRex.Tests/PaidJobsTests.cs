@@ -156,7 +156,7 @@ public class PaidJobsTests(AppFixture app) : AppTest(app)
         var mark = Log.Mark;
         await On("tap", "button Daily task");
         await WaitFor(() => Log.Since(mark).Contains("[notification] Success (Adding daily tasks ): The daily alarm is set."), "the notification");
-        Assert.True(await Service<IAlarmService>().IsSetAlarm(999999));
+        Assert.True(await Service<IAlarmService>().IsSetAlarm(AlarmService.DailyAlarmCode));
         await Home();
     }
 }
