@@ -127,7 +127,7 @@ namespace EvriRex.Data
 
                         // Example: Afm "123456789" and Id ending "151430" give the alarm id
                         // 123456789 + 151430 = 123608219.
-                        int id = int.Parse(task.Afm)+ int.Parse(task.Id[^6..]); ;
+                        int id = int.Parse(task.Afm)+ int.Parse(task.Id[^6..]);
 
                         AlarmService.SetAlarm(task.OnTime,id );
                     }

@@ -22,8 +22,7 @@ namespace EvriRex.DataSqlLite
         {
             try
             {
-                var employees = await Database.Table<Employee>().CountAsync();
-                return employees;
+                return await Database.Table<Employee>().CountAsync();
             }
             catch (Exception ex)
             {
@@ -52,9 +51,7 @@ namespace EvriRex.DataSqlLite
         {
             try
             {
-                var employee = await Database.Table<Employee>().Where(e => e.AFM == afm).FirstOrDefaultAsync();
-
-                return employee;
+                return await Database.Table<Employee>().Where(e => e.AFM == afm).FirstOrDefaultAsync();
 
             }
             catch (Exception ex)
@@ -75,7 +72,7 @@ namespace EvriRex.DataSqlLite
                 // Returns null instead of an empty list when there are no employees.
                 if (employees?.Count > 0)
                 {
-                    return employees.Slice(0, employees.Count).OrderBy(w => w.Name).ToList();
+                    return employees.OrderBy(w => w.Name).ToList();
                 }
                 else
                 {

@@ -20,9 +20,7 @@ namespace EvriRex.DataSqlLite
         {
             try
             {
-                var info = await Database.Table<LoginInfo>().FirstOrDefaultAsync();
-
-                return info;
+                return await Database.Table<LoginInfo>().FirstOrDefaultAsync();
 
             }
             catch (Exception ex)

@@ -154,8 +154,7 @@ namespace EvriRex.DataSqlLite
         }
         public async Task<int> DeleteExcutedTask(string Id)
         {
-            var result = await Database.ExecuteAsync("DELETE FROM SchedulingTask WHERE Id=?",Id);
-            return result;
+            return await Database.ExecuteAsync("DELETE FROM SchedulingTask WHERE Id=?",Id);
         }
 
         public async Task<bool> CancelOrRestoreTask(string Id)
@@ -216,7 +215,7 @@ namespace EvriRex.DataSqlLite
             // despite the nullable return type.
             if (list.Count == 1)
             {
-                var wr=new WorkAttendenceRecord
+                return new WorkAttendenceRecord
                 {
                     DelayReason=list[0].DelayReason,
                     Afm=list[0].Afm,
@@ -229,7 +228,6 @@ namespace EvriRex.DataSqlLite
                     Sirname=list[0].Sirname,
                     SubmitDate=list[0].SubmitDate
                 };
-                return wr;
             }
             return new WorkAttendenceRecord();
         }

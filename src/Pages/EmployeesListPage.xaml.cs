@@ -17,7 +17,7 @@ public partial class EmployeesListPage : ContentPage
 	{
 		base.OnAppearing();
 
-		await ((EmployeesListPageModel)this.BindingContext).Appearing();
+		await Model.Appearing();
 	}
 	private async void DeleteButton_Clicked(object sender, EventArgs e)
 	{
