@@ -55,12 +55,6 @@ public partial class MainPageModel : ObservableObject
         if (qrCode == "Cancelled")
             return;
 
-        if (qrCode?.StartsWith("erg|nm") != true)
-        {
-            await Shell.Current.CurrentPage.DisplaySnackbar(LocalizationResourceManager.Instance["QRRecognitionError"].ToString());
-            return;
-        }
-
         await PostDocument(qrCode, action);
     }
 
